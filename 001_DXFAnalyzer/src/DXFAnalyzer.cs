@@ -300,8 +300,8 @@ namespace DXFAnalyzer
 			{
 				// Each entity handler consumes lines up to its own end marker, so after it returns
 				// this loop resumes on a code line.
-				string FieldCode=CodeReader.ReadLine().Trim();
-				string FieldValue=CodeReader.ReadLine().Trim();
+				string FieldCode=CodeReader.ReadLine()?.Trim();
+				string FieldValue=CodeReader.ReadLine()?.Trim();
 				switch(FieldCode)
 				{
 					case "0":
@@ -971,6 +971,36 @@ namespace DXFAnalyzer
 				}
 			}
 			return(IsRect);
+		}
+		
+		/// <summary>
+		/// Any other outline is kept with its vertices, so only the same outline at the same place
+		/// adds to a shape's quantity.
+		/// </summary>
+		private void TestForShape(string Id,DblPoint[] Vertices,bool Closed)
+		{
+			string ShapeProperties=Id+" "+Vertices.Length.ToString();
+			foreach(DblPoint Vertex in Vertices)
+				ShapeProperties+=";"+Vertex.X.ToString()+" "+Vertex.Y.ToString();
+			bool Found=false;
+			foreach(object O in MetaObjects)
+			{
+				switch(O.GetType().ToString())
+				{
+					case "DXFAnalyzer.Shape":
+					{
+						Shape ThisShape=(Shape)O;
+						if(ThisShape.Compare(ShapeProperties))
+						{
+							ThisShape.IncreaseQuantity();
+							Found=true;
+						}
+					}
+					break;
+				}
+			}
+			if(!Found)
+				MetaObjects.Add(new Shape(ShapeProperties));
 		}
 		
 		/// <summary>
