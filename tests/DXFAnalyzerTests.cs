@@ -6,6 +6,7 @@ using Xunit;
 public class DXFAnalyzerTests
 {
     // Entities are written as "code value code value …" and analysed inside an ENTITIES section.
+    // POLYLINE vertices carry their own flags (70 0), as in drawings.
     static XmlElement Analyse(params string[] entities)
     {
         string pairs = "0 SECTION 2 ENTITIES " + string.Join(" ", entities) + " 0 ENDSEC 0 EOF";
@@ -23,7 +24,7 @@ public class DXFAnalyzerTests
     {
         string vertices = "";
         for (int i = 0; i < xy.Length; i += 2)
-            vertices += (type == "POLYLINE" ? " 0 VERTEX" : "") + " 10 " + xy[i] + " 20 " + xy[i + 1];
+            vertices += (type == "POLYLINE" ? " 0 VERTEX 70 0" : "") + " 10 " + xy[i] + " 20 " + xy[i + 1];
         return type == "POLYLINE"
             ? "0 POLYLINE 5 " + id + " 66 1 10 0 20 0 70 1" + vertices + " 0 SEQEND"
             : "0 LWPOLYLINE 5 " + id + " 90 " + xy.Length / 2 + " 70 1" + vertices;

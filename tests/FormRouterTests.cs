@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 using ZaldaNo;
+using ZaldaNo.Constants;
 using ZaldaNo.Utils;
 
 // Starts the router server stand-in once, on a copy of its sample routers, at the port of ZaldaNo.ini.
@@ -90,22 +91,45 @@ public class FormRouterTests : IClassFixture<RouterServerFixture>
         Pump(() => Text("txtRouterNumber") == label);
     }
 
-    // Taps a row; the location editor that opens is answered by the given action.
-    void Tap(int row, Action<FormRouterEditLoc> answer)
+    // Runs the action while the first modal form with the given title that it opens is answered.
+    static void Answering(string title, Action<Form> answer, Action action)
     {
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
         timer.Tick += delegate
         {
-            FormRouterEditLoc editor = Application.OpenForms.OfType<FormRouterEditLoc>().FirstOrDefault();
-            if (editor != null)
+            Form modal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == title);
+            if (modal != null)
             {
                 timer.Stop();
-                answer(editor);
+                answer(modal);
             }
         };
         timer.Start();
-        Control<ListView>(form, "listView").Items[row].Selected = true;
+        action();
         timer.Dispose();
+    }
+
+    // Taps a row; the location editor that opens is answered by the given action.
+    void Tap(int row, Action<FormRouterEditLoc> answer)
+    {
+        Answering("Location", editor => answer((FormRouterEditLoc)editor), () => Control<ListView>(form, "listView").Items[row].Selected = true);
+    }
+
+    // Stores a router with the given count of locations, IDs from 1, at the server.
+    void StoreRouter(string label, int locations)
+    {
+        string locs = "";
+        for (int i = 1; i <= locations; i++)
+            locs += "<ROUTERLOC><ID>" + i + "</ID><LOCATION>L" + i + "</LOCATION><CONTAINER>C</CONTAINER><QUANTITY>1</QUANTITY></ROUTERLOC>";
+        File.WriteAllText(Path.Combine(server.DataDir, label + ".xml"), "<ROUTER><ROUTERHEADER><ROUT_NO>" + label
+            + "</ROUT_NO><PART_NO>P</PART_NO><REV_NO>A</REV_NO><QUANTITY>1</QUANTITY></ROUTERHEADER><ROUTERLOCS>" + locs + "</ROUTERLOCS></ROUTER>");
+    }
+
+    XmlDocument Stored(string label)
+    {
+        XmlDocument stored = new XmlDocument();
+        stored.Load(Path.Combine(server.DataDir, label + ".xml"));
+        return stored;
     }
 
     static void Click(Form form, string button) { Control<Button>(form, button).PerformClick(); }
@@ -132,14 +156,58 @@ public class FormRouterTests : IClassFixture<RouterServerFixture>
         Control<TextBox>(form, "txtQtyOnHand").Text = "16";
         Click(form, "btAdjust");
 
-        XmlDocument stored = new XmlDocument();
-        stored.Load(Path.Combine(server.DataDir, "R1001.xml"));
+        XmlDocument stored = Stored("R1001");
         Assert.Equal("16", stored.SelectSingleNode("/ROUTER/ROUTERHEADER/QUANTITY").InnerText);
         Assert.Equal(new[] { "1", "Z-01", "BIN7", "9" }, stored.SelectNodes("//ROUTERLOC[1]/*").Cast<XmlNode>().Select(n => n.InnerText));
         Assert.Equal(2, stored.SelectNodes("//ROUTERLOC").Count);
         Assert.NotEqual("", stored.SelectSingleNode("//ROUTERLOC[2]/ID").InnerText);
         Assert.Equal(new[] { "Z-01 BIN7 9", "1 2 3" }, Rows());
         Assert.Equal("Adjust", Control<Button>(form, "btAdjust").Text);
+    }
+
+    [Fact]
+    public void MoreThanFiftyDeletesAreAllSent()
+    {
+        StoreRouter("R2051", 51);
+        ScanAndWait("R2051");
+        Click(form, "btAdjust");
+        for (int i = 0; i < 51; i++)
+            Tap(0, editor => Click(editor, "btDelete"));
+        Click(form, "btAdjust");
+
+        Assert.Equal(0, Stored("R2051").SelectNodes("//ROUTERLOC").Count);
+    }
+
+    [Fact]
+    public void AFailedUpdateKeepsTheEditsToSendAgain()
+    {
+        StoreRouter("R2005", 1);
+        ScanAndWait("R2005");
+        Click(form, "btAdjust");
+        Click(form, "btAddLoc");
+        Control<TextBox>(form, "txtQtyOnHand").Text = "5";
+        FieldInfo serverIP = typeof(FormRouter).GetField("serverIP", BindingFlags.NonPublic | BindingFlags.Instance);
+        serverIP.SetValue(form, IPAddress.Parse("127.0.0.2"));
+        Control<Socket>(form, "socket").Close();
+        Answering("Error", error => error.Close(), () => Click(form, "btAdjust"));
+
+        Assert.Equal("Update", Control<Button>(form, "btAdjust").Text);
+        Assert.Equal(new[] { "L1 C 1", "1 2 3" }, Rows());
+        serverIP.SetValue(form, IPAddress.Parse(ConfigUtil.INI_VALUE_SERVER_IP));
+        Click(form, "btAdjust");
+        Assert.Equal("5", Stored("R2005").SelectSingleNode("/ROUTER/ROUTERHEADER/QUANTITY").InnerText);
+        Assert.Equal(2, Stored("R2005").SelectNodes("//ROUTERLOC").Count);
+    }
+
+    [Fact]
+    public void AReplyWithoutAHeaderLeavesAdjustOff()
+    {
+        File.WriteAllText(Path.Combine(server.DataDir, "R2000.xml"),
+            "<ROUTER><ROUTERLOCS><ROUTERLOC><ID>1</ID><LOCATION>X-20</LOCATION><CONTAINER>C</CONTAINER><QUANTITY>1</QUANTITY></ROUTERLOC></ROUTERLOCS></ROUTER>");
+        scanner.Scan("R2000");
+        Pump(() => File.ReadAllText(CSResources.FILE_XML_TEMP).Contains("X-20"));
+
+        Assert.False(Control<Button>(form, "btAdjust").Enabled);
     }
 
     [Fact]
@@ -154,6 +222,16 @@ public class FormRouterTests : IClassFixture<RouterServerFixture>
         Assert.Equal("0", Text("txtQtyOnHand"));
         Assert.Empty(Rows());
         Assert.Equal("Adjust", Control<Button>(form, "btAdjust").Text);
+
+        // A delete that was cancelled is not sent with a later update.
+        StoreRouter("R2002", 2);
+        ScanAndWait("R2002");
+        Click(form, "btAdjust");
+        Tap(1, editor => Click(editor, "btDelete"));
+        Click(form, "btCancel");
+        Click(form, "btAdjust");
+        Click(form, "btAdjust");
+        Assert.Equal(2, Stored("R2002").SelectNodes("//ROUTERLOC").Count);
     }
 
     [Fact]

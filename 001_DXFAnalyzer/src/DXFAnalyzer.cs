@@ -504,8 +504,10 @@ namespace DXFAnalyzer
 						break;
 					case "70":
 						{
-							// Bit 1 of the flags marks a closed polyline.
-							Closed=((Convert.ToInt32(FieldValue)&1)==1)?true:false;
+							// Bit 1 of the flags marks a closed polyline. Flags after the first VERTEX
+							// belong to the vertices.
+							if(VertexCount==0)
+								Closed=((Convert.ToInt32(FieldValue)&1)==1)?true:false;
 						}
 						break;
 					case "10":

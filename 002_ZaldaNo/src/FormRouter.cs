@@ -72,6 +72,9 @@ namespace ZaldaNo
             // Clear removes the columns as well as the items, so the columns are rebuilt on every
             // load.
             listView.Clear();
+            // Deletes recorded so far were made in the list that is cleared here.
+            deletedIDsIndex = -1;
+            deletedIDs      = new string[BUFFER_SIZE];
 
             hdID           = new ColumnHeader();
             hdID.Text      = "ID";
@@ -95,7 +98,7 @@ namespace ZaldaNo
             hdQty.Width = 50;
             this.listView.Columns.Add(hdQty);
 
-            System.Data.DataTable routerHeader;
+            System.Data.DataTable routerHeader = null;
             System.Data.DataTable routerLocs;
             string xmlStr;
             try
@@ -158,8 +161,9 @@ namespace ZaldaNo
             }
             listView.EndUpdate();
 
-            // Adjust is enabled even when loading failed.
-            btAdjust.Enabled = true;
+            // Adjust is enabled when a header was read, even when the locations failed to load,
+            // since Update writes the text boxes into that header.
+            btAdjust.Enabled = (routerHeader != null);
         }
 
 		private void FormRouter_Load(object sender, EventArgs e)
@@ -229,6 +233,8 @@ namespace ZaldaNo
 				{
 					components.Dispose();
 				}
+				if (socket != null)
+					socket.Close();
 			}
 			base.Dispose( disposing );
 		}
@@ -473,6 +479,7 @@ namespace ZaldaNo
                 }
                 catch (SocketException ex)
                 {
+                    socket.Close();
                     MessageBox.Show("Cannot connect! " + ex.ToString(), "Error");
                 }
             }
@@ -542,6 +549,7 @@ namespace ZaldaNo
             }
             else
             {
+                string oldXmlStr = FileUtil.ReadTextFile(CSResources.FILE_XML_TEMP);
                 System.Data.DataSet routerDs = new System.Data.DataSet();
                 routerDs.ReadXml(CSResources.FILE_XML_TEMP);
 
@@ -641,7 +649,14 @@ namespace ZaldaNo
                 string toSendStr = xmlStr + '\u0004';
                 string retMsg = NetUtil.SendAndReceive(serverIP, ref socket, toSendStr);
 
-                // The reply replaces the temp file without the empty check used on the scan path.
+                // An empty reply puts the record back as it was before this update and stays in edit
+                // mode, so that the same update can be sent again.
+                if (retMsg.Trim().Equals(""))
+                {
+                    FileUtil.WriteTextFile(CSResources.FILE_XML_TEMP, oldXmlStr);
+                    MessageBox.Show("Failed to SendAndReceive data! \nPlease try again...", "Error");
+                    return;
+                }
                 // An unreadable reply ends in the catch block of loadXMLdata.
                 FileUtil.WriteTextFile(CSResources.FILE_XML_TEMP, retMsg);
 
@@ -668,14 +683,20 @@ namespace ZaldaNo
 
             selectedIndices= listView.SelectedIndices;
             if (selectedIndices.Count == 0)
+            {
+                routerLocForm.Dispose();
                 return;
+            }
 
             int  tempIndex    = -1;
             foreach (int index in selectedIndices)
             {
                 // The placeholder row cannot be edited.
                 if (listView.Items[index].SubItems[0].Text == "DEFAULT_ID")
+                {
+                    routerLocForm.Dispose();
                     return;
+                }
 
                 // With several rows selected, the form shows the last one.
                 routerLocForm.txtID.Text        = listView.Items[index].SubItems[0].Text;
@@ -712,8 +733,9 @@ namespace ZaldaNo
                         // NEWID rows exist only in the list.
                         if (listView.Items[index].SubItems[0].Text != ID_NEW)
                         {
-                            // deletedIDs has BUFFER_SIZE (50) slots, so a 51st delete would index
-                            // past its end.
+                            // deletedIDs grows by BUFFER_SIZE (50) slots when it is full.
+                            if (deletedIDsIndex == deletedIDs.Length - 1)
+                                Array.Resize(ref deletedIDs, deletedIDs.Length + BUFFER_SIZE);
                             deletedIDsIndex++;
                             deletedIDs[deletedIDsIndex] = listView.Items[index].SubItems[0].Text;
                         }
