@@ -566,10 +566,10 @@ namespace ZaldaNo
 
                 System.Data.DataTable routerLocs = routerDs.Tables["ROUTERLOC"];
 
-                bool isFound;
+                bool isNew;
                 foreach (ListViewItem lvi in listView.Items)
                 {
-                    isFound = true;
+                    isNew = true;
                     foreach (System.Data.DataRow row in routerLocs.Rows)
                     {
                         // List items are matched to XML rows by the hidden ID column, and a
@@ -580,14 +580,14 @@ namespace ZaldaNo
                             row["LOCATION"]   = lvi.SubItems[1].Text;
                             row["CONTAINER"]  = lvi.SubItems[2].Text;
                             row["QUANTITY"]   = lvi.SubItems[3].Text;
-                            isFound           = false;
+                            isNew             = false;
                             break;
                         }
                     }
 
                     // Items with no matching row, such as those added as NEWID, are appended with
                     // an empty ID.
-                    if (isFound)
+                    if (isNew)
                     {
                         System.Data.DataRow newRow = routerLocs.NewRow();
                         newRow["ID"]        = "";
