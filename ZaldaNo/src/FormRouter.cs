@@ -679,7 +679,6 @@ namespace ZaldaNo
             UIUtil.ScaleDown(routerLocForm);
 
             ListView.SelectedIndexCollection selectedIndices;
-            ListViewItem lvi;
 
             selectedIndices= listView.SelectedIndices;
             if (selectedIndices.Count == 0)
