@@ -121,7 +121,7 @@ namespace DXFAnalyzer
 			
 			XmlNew=XmlDoc.CreateElement("Hole");
 			Att=XmlDoc.CreateAttribute("Radius");
-			Att.Value=Convert.ToString(Properties);
+			Att.Value=Properties;
 			XmlNew.Attributes.Append(Att);
 			Att=XmlDoc.CreateAttribute("Quantity");
 			Att.Value=Convert.ToString(Quantity);
@@ -159,7 +159,7 @@ namespace DXFAnalyzer
 			XmlNew=XmlDoc.CreateElement("Nut");
 			// The Radius attribute carries the stored opposite-vertex distance unchanged.
 			Att=XmlDoc.CreateAttribute("Radius");
-			Att.Value=Convert.ToString(Properties);
+			Att.Value=Properties;
 			XmlNew.Attributes.Append(Att);
 			Att=XmlDoc.CreateAttribute("Quantity");
 			Att.Value=Convert.ToString(Quantity);
@@ -196,10 +196,10 @@ namespace DXFAnalyzer
 			XmlNew=XmlDoc.CreateElement("Rectangle");
 			string[] Dims=Properties.Split(' ');
 			Att=XmlDoc.CreateAttribute("Width");
-			Att.Value=Convert.ToString(Dims[0]);
+			Att.Value=Dims[0];
 			XmlNew.Attributes.Append(Att);
 			Att=XmlDoc.CreateAttribute("Height");
-			Att.Value=Convert.ToString(Dims[1]);
+			Att.Value=Dims[1];
 			XmlNew.Attributes.Append(Att);
 			Att=XmlDoc.CreateAttribute("Quantity");
 			Att.Value=Convert.ToString(Quantity);
@@ -252,7 +252,7 @@ namespace DXFAnalyzer
 			string[] LinePropertiesArray=Properties.Split(';');
 			Att=XmlDoc.CreateAttribute("Id");
 			string[] IdVertexArray=LinePropertiesArray[0].Split(' ');
-			Att.Value=Convert.ToString(IdVertexArray[0]);
+			Att.Value=IdVertexArray[0];
 			XmlNew.Attributes.Append(Att);
 			Att=XmlDoc.CreateAttribute("Quantity");
 			Att.Value=Convert.ToString(Quantity);
