@@ -856,8 +856,7 @@ namespace DXFAnalyzer
 				//Return the formatted XML
 				ms.Position = 0;
 				StreamReader sr = new StreamReader(ms);
-				string S=sr.ReadToEnd();
-				Return = S;
+				Return = sr.ReadToEnd();
 			}
 			catch (System.Xml.XmlException)
 			{
